@@ -116,7 +116,7 @@ namespace PriteTra
             var bm = BaseRx.Match(html);
             // A relative base href is resolved against the page URI; if it is invalid, links stay
             // relative to the page itself.
-            if (bm.Success && Uri.TryCreate(pageUri, WebUtility.HtmlDecode(bm.Groups[1].Value), out var b2)) baseUri = b2;
+            if (bm.Success && Uri.TryCreate(pageUri, WebUtility.HtmlDecode(bm.Groups[1].Value), out var declaredBase)) baseUri = declaredBase;
 
             foreach (Match m in AnchorRx.Matches(html))
             {
@@ -129,8 +129,8 @@ namespace PriteTra
                 // decoded before the URL is built.
                 string href = WebUtility.HtmlDecode(First(hm)).Trim();
                 if (href.Length == 0 || href.StartsWith("#")) continue;
-                string scheme = href.ToLowerInvariant();
-                if (scheme.StartsWith("javascript:") || scheme.StartsWith("mailto:") || scheme.StartsWith("tel:") || scheme.StartsWith("data:")) continue;
+                string lowerHref = href.ToLowerInvariant();
+                if (lowerHref.StartsWith("javascript:") || lowerHref.StartsWith("mailto:") || lowerHref.StartsWith("tel:") || lowerHref.StartsWith("data:")) continue;
                 Uri abs;
                 if (!Uri.TryCreate(baseUri, href, out abs)) continue;
                 // Any scheme other than http, https or ftp is dropped even if it parsed as an
